@@ -45,6 +45,9 @@ namespace EC1ToBVETS.Tests
             return this.events.ToArray();
         }
 
+        /** EC1_STATE を戻し、状態ファイルを消す
+         * 
+         */
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("EC1_STATE", null);
@@ -52,7 +55,7 @@ namespace EC1ToBVETS.Tests
         }
 
         [Fact]
-        public void TickRaisesLeverMovedOnlyWhenAValueChanges()
+        public void LoadFindsTheEC1AndTickRaisesLeverMovedOnlyWhenAValueChanges()
         {
             this.SetState("512 0");
             IInputDevice device = this.CreateDevice();
