@@ -143,8 +143,8 @@ namespace EC1ToBVETS
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         public struct JOYCAPS
         {
-            public ushort mMid;
-            public ushort mPid;
+            public ushort wMid;
+            public ushort wPid;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
             public string szPname;
             public uint wXmin;
@@ -314,7 +314,7 @@ namespace EC1ToBVETS
                 if (joyErr == JOYERR.NOERROR)
                 {
                     Console.WriteLine(string.Format("{0}: {1} {2} {3}", i, joyCaps.szPname, joyCaps.szRegKey, joyCaps.szOEMVxD));
-                    if ((joyCaps.mMid == 0x2E8A) && (joyCaps.mPid == 0x106D))
+                    if ((joyCaps.wMid == 0x2E8A) && (joyCaps.wPid == 0x106D))
                     {
                         supported.Add(i);
                     }
